@@ -1,0 +1,9 @@
+using System;
+using System.Windows.Forms;
+
+public static class Program {
+    [STAThread]
+    public static void Main() {
+        Application.Run(new InstrumentForm());
+    }
+}
