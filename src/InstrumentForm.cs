@@ -581,16 +581,9 @@ public sealed class InstrumentForm : Form {
                 delta2 = 0.0,
                 position2 = headingBugPointer.Value;
 
-        // The plain "Up"/"Down" checks come first and also match the "Fast_"/"Slow_" names, so
-        // every button containing "Up" or "Down" gets the slow step, e.g. "BUG_P_Fast_Up" moves by
-        // slowBugStep.
-        if (button.Contains("Up")) {
-            delta = this.slowCourseStep;
-            delta2 = this.slowBugStep;
-        } else if (button.Contains("Down")) {
-            delta = this.slowCourseStep * -1;
-            delta2 = this.slowBugStep * -1;
-        } else if (button.Contains("Fast_Up")) {
+        // The "Fast_"/"Slow_" names are tested before the plain "Up"/"Down" that they also contain,
+        // e.g. "BUG_P_Fast_Up" moves by mediumBugStep and "BUG_P_Up" by slowBugStep.
+        if (button.Contains("Fast_Up")) {
             delta = this.mediumCourseStep;
             delta2 = this.mediumBugStep;
         } else if (button.Contains("Fast_Down")) {
@@ -602,6 +595,12 @@ public sealed class InstrumentForm : Form {
         } else if (button.Contains("Slow_Down")) {
             delta = this.fastCourseStep * -1;
             delta2 = this.fastBugStep * -1;
+        } else if (button.Contains("Up")) {
+            delta = this.slowCourseStep;
+            delta2 = this.slowBugStep;
+        } else if (button.Contains("Down")) {
+            delta = this.slowCourseStep * -1;
+            delta2 = this.slowBugStep * -1;
         }
 
         // Only the local copy is wrapped into 0..360 and sent. The pointer itself is left to
@@ -863,9 +862,8 @@ public sealed class InstrumentForm : Form {
                 }
             }
 
-            // databusData is assigned here from the VDEF fields and then applied to
-            // horizontalDeviationPointer below. The HDEF fields further down drive
-            // verticalDeviationPointer.
+            // The VDEF fields drive verticalDeviationPointer, with the glide-slope flag. The HDEF
+            // fields further down drive horizontalDeviationPointer.
             if (courseSource == "CRSP") {
                 if (pilotSide == "P") {
                     databusData = HSIData.data.VDEFPilot;
@@ -942,13 +940,13 @@ public sealed class InstrumentForm : Form {
                     }
                 }
             }
-            roseData = horizontalDeviationPointer.Value;
+            roseData = verticalDeviationPointer.Value;
             if (databusData != roseData) {
-                horizontalSteps = stepping;
-                horizontalStep = (databusData - roseData) / horizontalSteps;
+                verticalSteps = stepping;
+                verticalStep = (databusData - roseData) / verticalSteps;
             } else {
-                horizontalSteps = 0;
-                horizontalStep = 0.0;
+                verticalSteps = 0;
+                verticalStep = 0.0;
             }
 
             if (courseSource == "CRSP") {
@@ -970,13 +968,13 @@ public sealed class InstrumentForm : Form {
                     databusData = NavigationData.data.N2HDEFCopilot;
                 }
             }
-            roseData = verticalDeviationPointer.Value;
+            roseData = horizontalDeviationPointer.Value;
             if (databusData != roseData) {
-                verticalSteps = stepping;
-                verticalStep = (databusData - roseData) / verticalSteps;
+                horizontalSteps = stepping;
+                horizontalStep = (databusData - roseData) / horizontalSteps;
             } else {
-                verticalSteps = 0;
-                verticalStep = 0.0;
+                horizontalSteps = 0;
+                horizontalStep = 0.0;
             }
 
             if (courseSource == "CRSP") {

@@ -57,10 +57,10 @@ public sealed class StartedInstrument : IDisposable {
         }
     }
 
-    /// <summary>One read of shared memory, then as many animation ticks as a move takes.</summary>
-    public void ReadAndAnimate() {
+    /// <summary>One read of shared memory, then animation ticks, by default as many as a move takes.</summary>
+    public void ReadAndAnimate(int ticks = 5) {
         Call("ReadTimer_Tick", null, EventArgs.Empty);
-        for (int i = 0; i < InstrumentSettings.defaultStepping; i++) {
+        for (int i = 0; i < ticks; i++) {
             Call("AnimationTimer_Tick", null, EventArgs.Empty);
         }
     }
