@@ -29,7 +29,7 @@ public sealed class StartedInstrument : IDisposable {
         ValueSender.ae = ((IPEndPoint)values.Client.LocalEndPoint).Port;
         Form = new InstrumentForm();
         foreach (string entry in ini) {
-            string[] parts = entry.Split('.', '=');
+            string[] parts = entry.Split(new[] { '.', '=' }, 3);
             IniFiles.WriteInstrumentIni(parts[0], parts[1], parts[2]);
         }
         Form.Show();
@@ -73,10 +73,10 @@ public sealed class StartedInstrument : IDisposable {
         }
     }
 
-    /// <summary>Presses, moves or releases the left button on the widget at a point.</summary>
-    public void Mouse(string action, int x, int y) {
+    /// <summary>Presses, moves or releases the left button, or turns the wheel, on the widget at a point.</summary>
+    public void Mouse(string action, int x, int y, int delta = 0) {
         typeof(Control).GetMethod("OnMouse" + action, BindingFlags.Instance | BindingFlags.NonPublic)
-            .Invoke(Widget, new object[] { new MouseEventArgs(MouseButtons.Left, 1, x, y, 0) });
+            .Invoke(Widget, new object[] { new MouseEventArgs(MouseButtons.Left, 1, x, y, delta) });
     }
 
     /// <summary>The next command and value datagrams the instrument sent, or null after a second.</summary>
@@ -84,13 +84,13 @@ public sealed class StartedInstrument : IDisposable {
 
     public string SentValue() => Receive(values);
 
-    private static UdpClient Receiver() {
-        UdpClient client = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+    public static UdpClient Receiver(int port = 0) {
+        UdpClient client = new UdpClient(new IPEndPoint(IPAddress.Loopback, port));
         client.Client.ReceiveTimeout = 1000;
         return client;
     }
 
-    private static string Receive(UdpClient client) {
+    public static string Receive(UdpClient client) {
         IPEndPoint from = null;
         try {
             return Encoding.ASCII.GetString(client.Receive(ref from));
