@@ -29,7 +29,9 @@ public class WindowTests {
                     Assert.Equal("CRS U COPILOT ", StartedInstrument.Receive(commands));
                     Assert.Equal("CRSCopilot1", StartedInstrument.Receive(values));
                 } finally {
-                    program.Kill();
+                    if (!program.HasExited) {
+                        program.Kill();
+                    }
                     program.WaitForExit();
                     Directory.Delete(folder, true);
                 }
