@@ -582,19 +582,20 @@ public sealed class InstrumentForm : Form {
                 position2 = headingBugPointer.Value;
 
         // The "Fast_"/"Slow_" names are tested before the plain "Up"/"Down" that they also contain,
-        // e.g. "BUG_P_Fast_Up" moves by mediumBugStep and "BUG_P_Up" by slowBugStep.
+        // e.g. "BUG_P_Fast_Up" moves by fastBugStep, "BUG_P_Slow_Up" by mediumBugStep and
+        // "BUG_P_Up" by slowBugStep.
         if (button.Contains("Fast_Up")) {
-            delta = this.mediumCourseStep;
-            delta2 = this.mediumBugStep;
-        } else if (button.Contains("Fast_Down")) {
-            delta = this.mediumCourseStep * -1;
-            delta2 = this.mediumBugStep * -1;
-        } else if (button.Contains("Slow_Up")) {
             delta = this.fastCourseStep;
             delta2 = this.fastBugStep;
-        } else if (button.Contains("Slow_Down")) {
+        } else if (button.Contains("Fast_Down")) {
             delta = this.fastCourseStep * -1;
             delta2 = this.fastBugStep * -1;
+        } else if (button.Contains("Slow_Up")) {
+            delta = this.mediumCourseStep;
+            delta2 = this.mediumBugStep;
+        } else if (button.Contains("Slow_Down")) {
+            delta = this.mediumCourseStep * -1;
+            delta2 = this.mediumBugStep * -1;
         } else if (button.Contains("Up")) {
             delta = this.slowCourseStep;
             delta2 = this.slowBugStep;

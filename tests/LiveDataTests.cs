@@ -142,16 +142,16 @@ public class LiveDataTests {
             hsi.Feed(EncoderSteps);
             hsi.Feed("ButtonData.ButtonPressed BUG_P_Slow_Up");
             hsi.ReadAndAnimate();
-            Assert.Equal("HDGPilot12", hsi.SentValue());
-            Assert.Equal("HDGPilot12", hsi.Command());
+            Assert.Equal("HDGPilot6", hsi.SentValue());
+            Assert.Equal("HDGPilot6", hsi.Command());
         }
     }
 
     [Theory]
-    [InlineData("P", "CRSP", "CRS_P_Fast_Up", "CRSPilot5")]
-    [InlineData("C", "OBS1", "CRS_P_Slow_Down", "N1OBSCoPilot350")]
+    [InlineData("P", "CRSP", "CRS_P_Fast_Up", "CRSPilot10")]
+    [InlineData("C", "OBS1", "CRS_P_Slow_Down", "N1OBSCoPilot355")]
     [InlineData("P", "OBS2", "CRS_P_Down", "N2OBSPilot358")]
-    [InlineData("C", "CRSP", "BUG_P_Fast_Down", "HDGCopilot354")]
+    [InlineData("C", "CRSP", "BUG_P_Fast_Down", "HDGCopilot348")]
     [InlineData("P", "CRSP", "BUG_P_Up", "HDGPilot1")]
     public void EncoderButtonStepsBySpeedAndWrapsIntoTheCircle(string side, string source, string button, string sent) {
         using (var hsi = new StartedInstrument("Side.P=" + side, "Side.Source=" + source)) {
