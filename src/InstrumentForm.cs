@@ -270,8 +270,8 @@ public sealed class InstrumentForm : Form {
 
     private void ApplyBezel() {
         // A saved bezel choice wins over the global default, and bezelMenuItem.Checked records
-        // whether one is saved. Bezel_Click reads that flag and the item text to decide what to
-        // store next.
+        // whether one is saved. In both cases the item text names what a click does, and
+        // Bezel_Click reads it with the global default to decide what to store next.
         if (IniFiles.ReadInstrumentIni("ContextMenu", "Bezel") != null) {
             bezelGroup.Visible = System.Convert.ToBoolean(IniFiles.ReadInstrumentIni("ContextMenu", "Bezel"));
             if(!bezelGroup.Visible) {
@@ -282,7 +282,7 @@ public sealed class InstrumentForm : Form {
             bezelMenuItem.Checked = true;
         } else {
             bezelGroup.Visible = InstrumentSettings.showBezel;
-            if(bezelGroup.Visible) {
+            if(!bezelGroup.Visible) {
                 bezelMenuItem.Text = "Show Bezel";  
             } else {
                 bezelMenuItem.Text = "Hide Bezel";
@@ -1042,13 +1042,15 @@ public sealed class InstrumentForm : Form {
     }
 
     private void Bezel_Click(object sender, EventArgs e) {
-        if (bezelMenuItem.Checked && bezelMenuItem.Text == "Show Bezel") {
+        // CheckOnClick has already flipped Checked, so the choice is read from the item text: a
+        // click that leaves the global default is saved.
+        if (bezelMenuItem.Text == "Hide Bezel" && InstrumentSettings.showBezel) {
             IniFiles.WriteInstrumentIni("ContextMenu", "Bezel", false.ToString());
-        } else if (bezelMenuItem.Checked && bezelMenuItem.Text == "Hide Bezel") {
+        } else if (bezelMenuItem.Text == "Show Bezel" && !InstrumentSettings.showBezel) {
             IniFiles.WriteInstrumentIni("ContextMenu", "Bezel", true.ToString());
         } else {
-            // When neither saved state applies, the saved bezel entry is cleared through a null
-            // key and value, so ApplyBezel falls back to the global default.
+            // A click back to the global default clears the saved bezel entry through a null
+            // key and value, so ApplyBezel falls back to that default.
             IniFiles.WriteInstrumentIni("ContextMenu", null, null);
         }
         ApplyBezel();

@@ -89,18 +89,23 @@ public class WindowTests {
     public void BezelMenuSavesTheOppositeOfTheDefaultThenGoesBackToIt() {
         using (var hsi = new StartedInstrument()) {
             Assert.True(hsi.Element("hsi").Visible);
-            hsi.MenuItem("Show Bezel").PerformClick();
+            hsi.MenuItem("Hide Bezel").PerformClick();
             Assert.False(hsi.Element("hsi").Visible);
             Assert.Equal("False", IniFiles.ReadInstrumentIni("ContextMenu", "Bezel"));
             hsi.MenuItem("Show Bezel").PerformClick();
             Assert.True(hsi.Element("hsi").Visible);
             Assert.Null(IniFiles.ReadInstrumentIni("ContextMenu", "Bezel"));
         }
+        using (var hsi = new StartedInstrument("ContextMenu.Bezel=True")) {
+            hsi.MenuItem("Hide Bezel").PerformClick();
+            Assert.False(hsi.Element("hsi").Visible);
+            Assert.Equal("False", IniFiles.ReadInstrumentIni("ContextMenu", "Bezel"));
+        }
         InstrumentSettings.showBezel = false;
         try {
             using (var hsi = new StartedInstrument()) {
                 Assert.False(hsi.Element("hsi").Visible);
-                hsi.MenuItem("Hide Bezel").PerformClick();
+                hsi.MenuItem("Show Bezel").PerformClick();
                 Assert.True(hsi.Element("hsi").Visible);
                 Assert.Equal("True", IniFiles.ReadInstrumentIni("ContextMenu", "Bezel"));
             }
