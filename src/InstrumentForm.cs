@@ -576,82 +576,82 @@ public sealed class InstrumentForm : Form {
     private void ProcessEncoderButton(string button) {
         knobInUse = true;
 
-        double delta = 0.0,
-                position = coursePointer.Value,
-                delta2 = 0.0,
-                position2 = headingBugPointer.Value;
+        double courseDelta = 0.0,
+                coursePosition = coursePointer.Value,
+                bugDelta = 0.0,
+                bugPosition = headingBugPointer.Value;
 
         // The "Fast_"/"Slow_" names are tested before the plain "Up"/"Down" that they also contain,
         // e.g. "BUG_P_Fast_Up" moves by fastBugStep, "BUG_P_Slow_Up" by mediumBugStep and
         // "BUG_P_Up" by slowBugStep.
         if (button.Contains("Fast_Up")) {
-            delta = this.fastCourseStep;
-            delta2 = this.fastBugStep;
+            courseDelta = this.fastCourseStep;
+            bugDelta = this.fastBugStep;
         } else if (button.Contains("Fast_Down")) {
-            delta = this.fastCourseStep * -1;
-            delta2 = this.fastBugStep * -1;
+            courseDelta = this.fastCourseStep * -1;
+            bugDelta = this.fastBugStep * -1;
         } else if (button.Contains("Slow_Up")) {
-            delta = this.mediumCourseStep;
-            delta2 = this.mediumBugStep;
+            courseDelta = this.mediumCourseStep;
+            bugDelta = this.mediumBugStep;
         } else if (button.Contains("Slow_Down")) {
-            delta = this.mediumCourseStep * -1;
-            delta2 = this.mediumBugStep * -1;
+            courseDelta = this.mediumCourseStep * -1;
+            bugDelta = this.mediumBugStep * -1;
         } else if (button.Contains("Up")) {
-            delta = this.slowCourseStep;
-            delta2 = this.slowBugStep;
+            courseDelta = this.slowCourseStep;
+            bugDelta = this.slowBugStep;
         } else if (button.Contains("Down")) {
-            delta = this.slowCourseStep * -1;
-            delta2 = this.slowBugStep * -1;
+            courseDelta = this.slowCourseStep * -1;
+            bugDelta = this.slowBugStep * -1;
         }
 
         // Only the local copy is wrapped into 0..360 and sent. The pointer itself is left to
         // follow when shared memory next reports the value.
         if (button.Contains("CRS_P")) {
-            if ((position + delta) < 0) {
-                position = position + delta + 360.0;
-            } else if ((position + delta) > 360) {
-                position = position + delta - 360.0;
+            if ((coursePosition + courseDelta) < 0) {
+                coursePosition = coursePosition + courseDelta + 360.0;
+            } else if ((coursePosition + courseDelta) > 360) {
+                coursePosition = coursePosition + courseDelta - 360.0;
             } else {
-                position += delta;
+                coursePosition += courseDelta;
             }
         } else if (button.Contains("BUG_P")) {
-            if ((position2 + delta2) < 0) {
-                position2 = position2 + delta2 + 360.0;
-            } else if ((position2 + delta2) > 360) {
-                position2 = position2 + delta2 - 360.0;
+            if ((bugPosition + bugDelta) < 0) {
+                bugPosition = bugPosition + bugDelta + 360.0;
+            } else if ((bugPosition + bugDelta) > 360) {
+                bugPosition = bugPosition + bugDelta - 360.0;
             } else {
-                position2 += delta2;
+                bugPosition += bugDelta;
             }
         }
         
         if (button.Contains("CRS_P") && this.pilotSide == "P") {
             if(courseSource == "CRSP") {
-                ValueSender.ah("CRSPilot" + position.ToString());
-                CommandSender.fs("CRSPilot" + position.ToString());
+                ValueSender.ah("CRSPilot" + coursePosition.ToString());
+                CommandSender.fs("CRSPilot" + coursePosition.ToString());
             } else if (courseSource == "OBS1") {
-                ValueSender.ah("N1OBSPilot" + position.ToString());
-                CommandSender.fs("N1OBSPilot" + position.ToString());
+                ValueSender.ah("N1OBSPilot" + coursePosition.ToString());
+                CommandSender.fs("N1OBSPilot" + coursePosition.ToString());
             } else if (courseSource == "OBS2") {
-                ValueSender.ah("N2OBSPilot" + position.ToString());
-                CommandSender.fs("N2OBSPilot" + position.ToString());
+                ValueSender.ah("N2OBSPilot" + coursePosition.ToString());
+                CommandSender.fs("N2OBSPilot" + coursePosition.ToString());
             }
         } else if (button.Contains("CRS_P") && this.pilotSide == "C") {
             if(courseSource == "CRSP") {
-                ValueSender.ah("CRSCopilot" + position.ToString());
-                CommandSender.fs("CRSCopilot" + position.ToString());
+                ValueSender.ah("CRSCopilot" + coursePosition.ToString());
+                CommandSender.fs("CRSCopilot" + coursePosition.ToString());
             } else if (courseSource == "OBS1") {
-                ValueSender.ah("N1OBSCoPilot" + position.ToString());
-                CommandSender.fs("N1OBSCoPilot" + position.ToString());
+                ValueSender.ah("N1OBSCoPilot" + coursePosition.ToString());
+                CommandSender.fs("N1OBSCoPilot" + coursePosition.ToString());
             } else if (courseSource == "OBS2") {
-                ValueSender.ah("N2OBSCoPilot" + position.ToString());
-                CommandSender.fs("N2OBSCoPilot" + position.ToString());
+                ValueSender.ah("N2OBSCoPilot" + coursePosition.ToString());
+                CommandSender.fs("N2OBSCoPilot" + coursePosition.ToString());
             }
         } else if (button.Contains("BUG_P") && this.pilotSide == "P") {
-            ValueSender.ah("HDGPilot" + position2.ToString());
-            CommandSender.fs("HDGPilot" + position2.ToString());
+            ValueSender.ah("HDGPilot" + bugPosition.ToString());
+            CommandSender.fs("HDGPilot" + bugPosition.ToString());
         } else if (button.Contains("BUG_P") && this.pilotSide == "C") {
-            ValueSender.ah("HDGCopilot" + position2.ToString());
-            CommandSender.fs("HDGCopilot" + position2.ToString());
+            ValueSender.ah("HDGCopilot" + bugPosition.ToString());
+            CommandSender.fs("HDGCopilot" + bugPosition.ToString());
         }
 
         knobInUse = false;
