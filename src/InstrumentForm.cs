@@ -781,20 +781,20 @@ public sealed class InstrumentForm : Form {
             }
             // The compass-card slider holds the negated heading, so it is negated back before
             // comparing with the data value.
-            double roseData = compassCardPointer.Value * -1;
-            if (databusData != roseData) {
+            double pointerValue = compassCardPointer.Value * -1;
+            if (databusData != pointerValue) {
                 // Each read arms a fresh animation of stepping ticks toward the new value, so a
                 // newer reading replaces any move the animation timer has not finished.
                 compassSteps = stepping;
                 // Shortest-way rule. A gap of more than 200 degrees is crossed through 0/360
                 // instead of the long way round, e.g. card at 350 and data at 10: (10 + 360 - 350)
                 // / steps gives +20 spread over the steps, not -340.
-                if (databusData > roseData && (databusData - roseData) > 200) {
-                    compassStep = (databusData - roseData - 360) / compassSteps;
-                } else if (databusData < roseData && (roseData - databusData) > 200) {
-                    compassStep = (databusData + 360 - roseData) / compassSteps;
+                if (databusData > pointerValue && (databusData - pointerValue) > 200) {
+                    compassStep = (databusData - pointerValue - 360) / compassSteps;
+                } else if (databusData < pointerValue && (pointerValue - databusData) > 200) {
+                    compassStep = (databusData + 360 - pointerValue) / compassSteps;
                 } else {
-                    compassStep = (databusData - roseData) / compassSteps;
+                    compassStep = (databusData - pointerValue) / compassSteps;
                 }
             } else {
                 compassSteps = 0;
@@ -811,15 +811,15 @@ public sealed class InstrumentForm : Form {
                 } else {
                     databusData = AutoPilotData.data.HeadingSelectedPilot;
                 }
-                roseData = headingBugPointer.Value;
-                if (databusData != roseData) {
+                pointerValue = headingBugPointer.Value;
+                if (databusData != pointerValue) {
                     headingBugSteps = stepping;
-                    if (databusData > roseData && (databusData - roseData) > 200) {
-                        headingBugStep = (databusData - roseData - 360) / headingBugSteps;
-                    } else if (databusData < roseData && (roseData - databusData) > 200) {
-                        headingBugStep = (databusData + 360 - roseData) / headingBugSteps;
+                    if (databusData > pointerValue && (databusData - pointerValue) > 200) {
+                        headingBugStep = (databusData - pointerValue - 360) / headingBugSteps;
+                    } else if (databusData < pointerValue && (pointerValue - databusData) > 200) {
+                        headingBugStep = (databusData + 360 - pointerValue) / headingBugSteps;
                     } else {
-                        headingBugStep = (databusData - roseData) / headingBugSteps;
+                        headingBugStep = (databusData - pointerValue) / headingBugSteps;
                     }
                 } else {
                     headingBugSteps = 0;
@@ -847,15 +847,15 @@ public sealed class InstrumentForm : Form {
                         databusData = NavigationData.data.N2OBSCopilot;
                     }
                 }
-                roseData = coursePointer.Value;
-                if (databusData != roseData) {
+                pointerValue = coursePointer.Value;
+                if (databusData != pointerValue) {
                     courseSteps = stepping;
-                    if (databusData > roseData && (databusData - roseData) > 200) {
-                        courseStep = (databusData - roseData - 360) / courseSteps;
-                    } else if (databusData < roseData && (roseData - databusData) > 200) {
-                        courseStep = (databusData + 360 - roseData) / courseSteps;
+                    if (databusData > pointerValue && (databusData - pointerValue) > 200) {
+                        courseStep = (databusData - pointerValue - 360) / courseSteps;
+                    } else if (databusData < pointerValue && (pointerValue - databusData) > 200) {
+                        courseStep = (databusData + 360 - pointerValue) / courseSteps;
                     } else {
-                        courseStep = (databusData - roseData) / courseSteps;
+                        courseStep = (databusData - pointerValue) / courseSteps;
                     }
                 } else {
                     courseSteps = 0;
@@ -941,10 +941,10 @@ public sealed class InstrumentForm : Form {
                     }
                 }
             }
-            roseData = verticalDeviationPointer.Value;
-            if (databusData != roseData) {
+            pointerValue = verticalDeviationPointer.Value;
+            if (databusData != pointerValue) {
                 verticalSteps = stepping;
-                verticalStep = (databusData - roseData) / verticalSteps;
+                verticalStep = (databusData - pointerValue) / verticalSteps;
             } else {
                 verticalSteps = 0;
                 verticalStep = 0.0;
@@ -969,10 +969,10 @@ public sealed class InstrumentForm : Form {
                     databusData = NavigationData.data.N2HDEFCopilot;
                 }
             }
-            roseData = horizontalDeviationPointer.Value;
-            if (databusData != roseData) {
+            pointerValue = horizontalDeviationPointer.Value;
+            if (databusData != pointerValue) {
                 horizontalSteps = stepping;
-                horizontalStep = (databusData - roseData) / horizontalSteps;
+                horizontalStep = (databusData - pointerValue) / horizontalSteps;
             } else {
                 horizontalSteps = 0;
                 horizontalStep = 0.0;
