@@ -392,9 +392,9 @@ public sealed class InstrumentForm : Form {
     }
     
     private void UserInterface_Click(object sender, EventArgs e) {
-        SettingsDialog us = new SettingsDialog();
-        us.ShowDialog();
-        us.Dispose();
+        SettingsDialog settingsDialog = new SettingsDialog();
+        settingsDialog.ShowDialog();
+        settingsDialog.Dispose();
 
         LoadUserSettings();
     }
